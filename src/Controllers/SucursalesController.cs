@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Mvc;
+using WebServicesApiNetCor;
+using WebServicesApiNetCor.Models;
+using WebServicesApiNetCor.Data;
+
+namespace WebServicesApiNetCor.Controllers
+{
+    /// <summary>
+    /// Exposes the branch test query at GET api/Sucursales.
+    /// </summary>
+    [Route("api/[controller]")]
+    [ApiController]
+    public class SucursalesController : ControllerBase
+    {
+        private readonly SucursalesRepository testRepository;
+        public SucursalesController()
+        {
+            this.testRepository = new SucursalesRepository();
+        }
+
+        /// <summary>
+        /// Returns rows exactly as ApiBuscarTest produces them, without filtering.
+        /// </summary>
+        [HttpGet]
+        public async Task<IEnumerable<Test>> Get() 
+        {
+            var ListaTest = await testRepository.Get();
+            return ListaTest;
+        }
+    }
+}
