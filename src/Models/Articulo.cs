@@ -12,12 +12,8 @@ namespace WebServicesApiNetCor.Models
         public decimal PrecioAfiliado { get; set; }
         public decimal PrecioPromocion { get; set; }
         public int PromocionActiva { get; set; }
-        /// <summary>
-        /// The query names its dollar columns PrecioDetalEnDolares and PrecioMayorEnDolares, so
-        /// these two properties keep their defaults.
-        /// </summary>
-        public decimal PrecioDolaresDetal { get; set; }
-        public decimal PrecioDolaresMayor { get; set; }
+        public decimal PrecioDetalEnDolares { get; set; }
+        public decimal PrecioMayorEnDolares { get; set; }
         public decimal PorcentajeDescuento { get; set; }
         /// <summary>
         /// No column of this name is selected, so this stays zero, as does ImpuestoMonto.
