@@ -25,5 +25,15 @@ namespace WebServicesApiNetCor.Tests
                 "get /api/TomaFisicaDet/{numeroPagina}", "post /api/TomaFisica" }, operations.OrderBy(o => o, System.StringComparer.Ordinal));
             Assert.Equal(HttpStatusCode.BadRequest, (await client.GetAsync("/api/TomaFisicaDet/abc")).StatusCode);
         }
+
+        [Fact]
+        public async Task SucursalesAnswersTheBranchesInTheDatabase()
+        {
+            factory.Execute("INSERT INTO SUCURSALES (Codigo, Nombre) VALUES (@Codigo, @Nombre)",
+                new[] { new { Codigo = 101, Nombre = "Sucursal Centro" }, new { Codigo = 102, Nombre = "Sucursal Norte" } });
+            var names = (await factory.GetRows("/api/Sucursales")).Select(b => b.GetProperty("nombre").GetString());
+            Assert.Contains("Sucursal Centro", names);
+            Assert.Contains("Sucursal Norte", names);
+        }
     }
 }
