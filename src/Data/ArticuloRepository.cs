@@ -42,9 +42,9 @@ namespace WebServicesApiNetCor.Data
 
                 // Prices include tax, rounded to 2 places; for example, 100 at 16% gives 116.00.
                 // Dollar prices divide that figure by the newest TASA_CAMBIO rate, so 116 at a
-                // rate of 4 gives 29. The discount is 1 minus the promo/retail ratio rounded to 2
-                // places: 80/116 rounds to 0.69, giving 31. An unknown barcode returns an empty
-                // list.
+                // rate of 4 gives 29. The discount is 1 minus the promo/retail ratio of the stored
+                // prices, before tax, rounded to 2 places: 80/100 gives 20. An unknown barcode
+                // returns an empty list.
                 string sql = "SELECT I.Nombre,I.Existencia, ROUND(I.PrecioDetal + (PrecioDetal * IMP.PorcentajeImpuesto / 100), 2) / (SELECT TOP 1 Valor FROM TASA_CAMBIO ORDER BY Fecha DESC) AS PrecioDetalEnDolares,ROUND(I.PrecioMayor + (PrecioMayor * IMP.PorcentajeImpuesto / 100), 2) / (SELECT TOP 1 Valor FROM TASA_CAMBIO ORDER BY Fecha DESC) AS PrecioMayorEnDolares,ROUND(I.PrecioDetal + (PrecioDetal * IMP.PorcentajeImpuesto / 100), 2) AS PrecioDetal, ROUND(I.PrecioMayor + (PrecioMayor * IMP.PorcentajeImpuesto / 100), 2) AS PrecioMayor,ROUND(I.PrecioAfiliado + (PrecioAfiliado * IMP.PorcentajeImpuesto / 100), 2) AS PrecioAfiliado, ROUND(I.PrecioPromocion + (PrecioPromocion * IMP.PorcentajeImpuesto / 100), 2) AS PrecioPromocion,CASE WHEN(Promocion = 1) AND(GETDATE() BETWEEN FechaInicial AND FechaFinal) THEN 1 ELSE 0 END AS PromocionActiva, CASE WHEN(Promocion = 1) AND(GETDATE() BETWEEN FechaInicial AND FechaFinal) THEN(1 - ROUND((PrecioPromocion / PrecioDetal), 2)) * 100 ELSE 0 END AS PorcentajeDescuento , IMP.PorcentajeImpuesto AS TasaImpuesto FROM INVENTARIO I INNER JOIN IMPUESTOS IMP ON IMP.Codigo = I.TipoImpuesto  WHERE CodigoBarra = @CodigoBarra";
 
 
