@@ -59,7 +59,11 @@ namespace SqlServerStandIn
                             if (type == 0x12) tds.Prelogin();
                             else if (type == 0x10) tds.LoginAck();
                             else if (type == 0x03) Rpc(pg, message, tds);
-                            else if (type == 0x01) Batch(pg, Encoding.Unicode.GetString(message, BitConverter.ToInt32(message), message.Length - BitConverter.ToInt32(message)), new(StringComparer.OrdinalIgnoreCase), tds, 0xFD);
+                            else if (type == 0x01)
+                            {
+                                int headers = BitConverter.ToInt32(message);
+                                Batch(pg, Encoding.Unicode.GetString(message, headers, message.Length - headers), new(StringComparer.OrdinalIgnoreCase), tds, 0xFD);
+                            }
                             if (type != 0x12) tds.Done(type == 0x03 ? 0xFE : 0xFD, 0, 0, 0, onlyIfNone: type != 0x03);
                         }
                         catch (Exception e)
@@ -70,7 +74,7 @@ namespace SqlServerStandIn
                         tds.Send(net);
                     }
                 }
-                catch (Exception e) when (e is IOException || e is EndOfStreamException) { }
+                catch (IOException) { }
                 catch (Exception e) { Console.Error.WriteLine(e); }
             }
         }
