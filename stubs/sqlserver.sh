@@ -6,8 +6,9 @@ cd "$(dirname "$0")/.."
 pidfile=/tmp/sqlserver-stand-in.pid
 log=/tmp/sqlserver-stand-in.log
 
-if [ -f "$pidfile" ]; then
-  pid=$(cat "$pidfile")
+# Only a pid that is still the stand-in: after a restart the number may belong to another process.
+pid=$(cat "$pidfile" 2>/dev/null || true)
+if [ -n "$pid" ] && grep -qs SqlServer.dll "/proc/$pid/cmdline"; then
   kill "$pid" 2>/dev/null || true
   while kill -0 "$pid" 2>/dev/null; do sleep 0.2; done
 fi
@@ -21,10 +22,13 @@ until pg_isready -q -h 127.0.0.1; do sleep 1; done
 dotnet build stubs/SqlServer -c Release -o stubs/SqlServer/bin/out --nologo -v q
 nohup dotnet stubs/SqlServer/bin/out/SqlServer.dll "Host=127.0.0.1;Username=postgres;Password=postgres;Database=backend" \
   src/Database/schema.sql >"$log" 2>&1 &
-echo $! >"$pidfile"
+pid=$!
+echo $pid >"$pidfile"
 
+# Its own line, not the port alone: another stand-in may still hold 1433, and then this one stops.
 for _ in $(seq 60); do
-  if (echo >/dev/tcp/127.0.0.1/1433) 2>/dev/null; then exit 0; fi
+  if grep -qs "listening on 127.0.0.1:1433" "$log"; then exit 0; fi
+  kill -0 "$pid" 2>/dev/null || break
   sleep 1
 done
 cat "$log"
