@@ -48,9 +48,9 @@ namespace WebServicesApiNetCor
             }
             catch (Exception ex)
             {
-                // Any startup failure is only written to the console, and Main then returns
-                // normally.
+                // Any startup failure is written to the console, and the process exits with code 1.
                 Console.WriteLine(ex.Message);
+                Environment.ExitCode = 1;
             }
         }
 

@@ -35,9 +35,10 @@ namespace WebServicesApiNetCor
             }
             catch (Exception ex)
             {
-                // A failure here is only written to the console; repository may stay null, and
-                // Configure then fails when it asks for a logger.
-                Console.WriteLine("Hubo error al inicar aplicativo: " + ex.Message, "ERROR");
+                // A failure here is written to the console and rethrown, so the host does not start
+                // without its log repository.
+                Console.WriteLine("Hubo error al inicar aplicativo: {0}", ex.Message);
+                throw;
             }
         }
 
@@ -88,9 +89,10 @@ namespace WebServicesApiNetCor
             }
             catch(Exception ex)
             {
-                // A pipeline setup error is logged at Info level and not rethrown, so the host
-                // keeps running with a partial pipeline.
-                m_log.Info("Hubo el siguiente error:" + ex.Message);
+                // A pipeline setup error is logged and rethrown, so the host does not serve a
+                // partial pipeline.
+                m_log.Error("Hubo el siguiente error:" + ex.Message, ex);
+                throw;
             }
           
         }
