@@ -14,10 +14,10 @@ namespace WebServicesApiNetCor.Controllers
     [ApiController]
     public class SucursalesController : ControllerBase
     {
-        private readonly SucursalesRepository testRepository;
+        private readonly SucursalesRepository sucursalesRepository;
         public SucursalesController()
         {
-            this.testRepository = new SucursalesRepository();
+            this.sucursalesRepository = new SucursalesRepository();
         }
 
         /// <summary>
@@ -26,7 +26,7 @@ namespace WebServicesApiNetCor.Controllers
         [HttpGet]
         public async Task<IEnumerable<Test>> Get() 
         {
-            var ListaTest = await testRepository.Get();
+            var ListaTest = await sucursalesRepository.Get();
             return ListaTest;
         }
     }
