@@ -39,8 +39,7 @@ namespace WebServicesApiNetCor.Data
             using (IDbConnection dbConnection = Connection)
             {
 
-                string sql="";
-                sql= String.Format(@"EXECUTE  [dbo].[ApiBuscarTomaFisicaMae] ");
+                string sql = String.Format(@"EXECUTE  [dbo].[ApiBuscarTomaFisicaMae] ");
 
                 dbConnection.Open();
                 return dbConnection.Query<TomaFisicaMae>(sql);
@@ -58,8 +57,7 @@ namespace WebServicesApiNetCor.Data
             using (IDbConnection dbConnection = Connection)
             {
 
-                string sql = "";
-                sql = String.Format(@"EXECUTE  [dbo].ApiBuscarTomaFisicaPost {0}, @codigoBarra",numeroPagina);
+                string sql = String.Format(@"EXECUTE  [dbo].ApiBuscarTomaFisicaPost {0}, @codigoBarra",numeroPagina);
 
                 dbConnection.Open();
                 return dbConnection.Query<TomaFisicaMae>(sql, new { codigoBarra });
